@@ -18,7 +18,7 @@ namespace MS.ErrorReporting
 {
 	public static class Watson
 	{
-		private static RingBuffer<ShipAssertData> shipAssertBuffer = new RingBuffer<ShipAssertData>(150);
+		private static RingBuffer<ShipTraceData> shipAssertBuffer = new RingBuffer<ShipTraceData>(150);
 		private static ShipAssertBehaviorFlags shipAssertBehavior = ShipAssertBehaviorFlags.Log;
 		private static RingBuffer<ShipTraceData> shipTraceBuffer = new RingBuffer<ShipTraceData>(150);
 		private static ShipTraceBehaviorFlags shipTraceBehavior = ShipTraceBehaviorFlags.Log | ShipTraceBehaviorFlags.OutputDebugString;
@@ -201,7 +201,7 @@ namespace MS.ErrorReporting
 				throw new ArgumentNullException("message");
 			}
 			if ((Watson.ShipAssertBehavior & ShipAssertBehaviorFlags.Log) == ShipAssertBehaviorFlags.Log) {
-				ShipAssertData data = new ShipAssertData(Thread.CurrentThread.ManagedThreadId, NativeMethods.GetCurrentThreadId(), message, DateTime.Now);
+				ShipTraceData data = new ShipTraceData(Thread.CurrentThread.ManagedThreadId, NativeMethods.GetCurrentThreadId(), message, DateTime.Now);
 				Watson.shipAssertBuffer.AddData(data);
 			}
 			if ((Watson.ShipAssertBehavior & ShipAssertBehaviorFlags.ShowAssert) == ShipAssertBehaviorFlags.ShowAssert) {

@@ -26,10 +26,4 @@ namespace MS.ErrorReporting.Log
 
         ResponseLog = 4,
     }
-    
-    public enum ReportAction
-    {
-        Reporting = 0,
-        NotReporting = 1
-    }
 }

@@ -6,6 +6,12 @@ namespace MS.ErrorReporting.Log
     /// <summary> Represents an HTTP request submitted to a server </summary>
     public sealed partial class HttpRequestLogItem : LogItem
     {
+        public HttpRequestLogItem(string requestType, string path) : base(requestType, path)
+        {
+            this.requestType = requestType;
+            this.path = path;
+        }
+
         [Conditional("DEBUG")]
         private void AssertValidState()
         {

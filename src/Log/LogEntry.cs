@@ -69,7 +69,7 @@ namespace MS.ErrorReporting.Log
                 //Arguably this is better done inside the Save method, so that you can
                 //set this thing to anything you want while the object is in a garbage state.
                 //We're doing it this way to make sure we can't behave like rabble
-                if (this.mode >= ReportMode.Unknown && this.mode <= ReportMode.LocalQueued)
+                if (value >= ReportMode.Unknown && value <= ReportMode.Exception)
                     this.mode = value;
                 else
                     throw new ArgumentNullException("value", ExceptionStrings.InvalidReportMode);

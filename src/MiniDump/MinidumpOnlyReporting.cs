@@ -221,3 +221,54 @@ namespace MS.ErrorReporting.MiniDump
         private IntPtr Handle;
     }
 }
+
+namespace MS.ErrorReporting.MiniDump
+{
+    using System;
+    using System.Runtime.InteropServices;
+
+    /// <summary> MINIDUMP_THREAD_CALLBACK; Context holds the x64 CONTEXT record </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    internal struct MiniDumpThreadCallback
+    {
+        public UInt32 ThreadId;
+        public IntPtr ThreadHandle;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1232)] public byte[] Context;
+        public UInt32 SizeOfContext;
+        public UInt64 StackBase;
+        public UInt64 StackEnd;
+    }
+
+    /// <summary> MINIDUMP_THREAD_EX_CALLBACK; Context holds the x64 CONTEXT record </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    internal struct MiniDumpThreadExCallback
+    {
+        public UInt32 ThreadId;
+        public IntPtr ThreadHandle;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1232)] public byte[] Context;
+        public UInt32 SizeOfContext;
+        public UInt64 StackBase;
+        public UInt64 StackEnd;
+        public UInt64 BackingStoreBase;
+        public UInt64 BackingStoreEnd;
+    }
+
+    /// <summary> VS_FIXEDFILEINFO </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct VsFixedFileInfo
+    {
+        public UInt32 Signature;
+        public UInt32 StrucVersion;
+        public UInt32 FileVersionMS;
+        public UInt32 FileVersionLS;
+        public UInt32 ProductVersionMS;
+        public UInt32 ProductVersionLS;
+        public UInt32 FileFlagsMask;
+        public UInt32 FileFlags;
+        public UInt32 FileOS;
+        public UInt32 FileType;
+        public UInt32 FileSubtype;
+        public UInt32 FileDateMS;
+        public UInt32 FileDateLS;
+    }
+}
