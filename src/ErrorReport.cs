@@ -36,41 +36,49 @@ namespace MS.ErrorReporting
         public MainDialogStrings MainDialogStrings
         {
             get { return this.mainDialogStrings; }
+            set { this.mainDialogStrings = value; }
         }
 
         public DetailsDialogStrings DetailsDialogStrings
         {
             get { return this.detailsDialogStrings; }
+            set { this.detailsDialogStrings = value; }
         }
 
         public ReportContentsDialogStrings ReportContentsDialogStrings
         {
             get { return this.reportContentsDialogStrings; }
+            set { this.reportContentsDialogStrings = value; }
         }
 
         public SecondLevelDialogStrings SecondLevelDialogStrings
         {
             get { return this.secondLevelDialogStrings; }
+            set { this.secondLevelDialogStrings = value; }
         }
 
         public TransferDialogStrings TransferDialogStrings
         {
             get { return this.transferDialogStrings; }
+            set { this.transferDialogStrings = value; }
         }
 
         public FinalDialogStrings FinalDialogStrings
         {
             get { return this.finalDialogStrings; }
+            set { this.finalDialogStrings = value; }
         }
 
         public DenyStandbyDialogStrings DenyStandbyDialogStrings
         {
             get { return this.denyStandbyDialogStrings; }
+            set { this.denyStandbyDialogStrings = value; }
         }
 
         /// <summary>
         /// The manifest handed to the reporting tool: "Key=value" lines ending in CRLF, the
-        /// reporting flags as a number, one FilesToDelete line per file, then the dialog texts.
+        /// reporting flags as a number, one FilesToDelete line per file, then the dialog texts of
+        /// each dialog-strings property that is not null.
         /// </summary>
         public string GenerateManifest()
         {
@@ -80,13 +88,13 @@ namespace MS.ErrorReporting
             {
                 manifest.AppendFormat(CultureInfo.InvariantCulture, "FilesToDelete={0}\r\n", file.FullName);
             }
-            manifest.Append(this.mainDialogStrings.GenerateManifest());
-            manifest.Append(this.detailsDialogStrings.GenerateManifest());
-            manifest.Append(this.reportContentsDialogStrings.GenerateManifest());
-            manifest.Append(this.secondLevelDialogStrings.GenerateManifest());
-            manifest.Append(this.transferDialogStrings.GenerateManifest());
-            manifest.Append(this.finalDialogStrings.GenerateManifest());
-            manifest.Append(this.denyStandbyDialogStrings.GenerateManifest());
+            manifest.Append(this.mainDialogStrings?.GenerateManifest());
+            manifest.Append(this.detailsDialogStrings?.GenerateManifest());
+            manifest.Append(this.reportContentsDialogStrings?.GenerateManifest());
+            manifest.Append(this.secondLevelDialogStrings?.GenerateManifest());
+            manifest.Append(this.transferDialogStrings?.GenerateManifest());
+            manifest.Append(this.finalDialogStrings?.GenerateManifest());
+            manifest.Append(this.denyStandbyDialogStrings?.GenerateManifest());
             return manifest.ToString();
         }
 

@@ -103,7 +103,8 @@ namespace MS.ErrorReporting.Tests
             report.ReportingFlags = ReportingFlags.ForceOfflineMode | ReportingFlags.DeleteFiles;
             report.FilesToDelete.Add(new FileInfo("/tmp/report.dmp"));
             report.MainDialogStrings.Caption = "Sorry";
-            report.FinalDialogStrings.Text = "Thanks";
+            report.FinalDialogStrings = new UI.FinalDialogStrings { Text = "Thanks" };
+            report.DetailsDialogStrings = null;
 
             Assert.Equal("ReportingFlags=9\r\nFilesToDelete=/tmp/report.dmp\r\nMain_Caption=Sorry\r\nFinal_Text=Thanks\r\n",
                 report.GenerateManifest());
