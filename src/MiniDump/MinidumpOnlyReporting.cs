@@ -220,12 +220,6 @@ namespace MS.ErrorReporting.MiniDump
         [FieldOffset(0)]
         private IntPtr Handle;
     }
-}
-
-namespace MS.ErrorReporting.MiniDump
-{
-    using System;
-    using System.Runtime.InteropServices;
 
     /// <summary> MINIDUMP_THREAD_CALLBACK; Context holds the x64 CONTEXT record </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
