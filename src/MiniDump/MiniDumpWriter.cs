@@ -12,8 +12,7 @@ namespace MS.ErrorReporting.MiniDump
     {
         /// <summary>
         /// This blocks the caller until the dump attempt finishes. It returns false if
-        /// MiniDumpWriteDump reports failure, but an exception thrown while opening the file on the
-        /// worker thread is not caught here.
+        /// MiniDumpWriteDump reports failure or the file cannot be opened.
         /// </summary>
         public static bool Write(ManifestModeReport details, bool includeExceptionInformation, string path)
         {
@@ -45,13 +44,18 @@ namespace MS.ErrorReporting.MiniDump
             this.details                    = details;
             this.includeExceptionInformation= includeExceptionInformation;
             this.path                       = path;
+
+            // Exception pointers belong to a thread, so they are taken here, on the thread that
+            // calls Write and is handling the exception.
+            if (includeExceptionInformation)
+                this.exceptionPointers = Marshal.GetExceptionPointers();
         }
 
         private void WriteDump()
         {
             IntPtr exceptions;
 
-            FileStream outfile;
+            FileStream outfile = null;
 
             Process curr = Process.GetCurrentProcess();
 
@@ -61,15 +65,12 @@ namespace MS.ErrorReporting.MiniDump
             }
             else
             {
-                // These exception pointers belong to the worker thread, which is not handling any
-                // exception, so the crash context of the calling thread is not what gets captured.
-                exceptions = Marshal.GetExceptionPointers();
+                exceptions = exceptionPointers;
             }
-            // OpenOrCreate does not truncate the file. An existing longer file keeps trailing
-            // bytes beyond the new dump.
-            outfile = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
             try
             {
+                // Create truncates an existing file, so no bytes of an older dump remain.
+                outfile = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
 
                 // The dump always captures full memory, whatever the report details; the details
                 // field is stored but not passed here.
@@ -82,12 +83,20 @@ namespace MS.ErrorReporting.MiniDump
                     IntPtr.Zero,
                     IntPtr.Zero);
             }
+            catch (IOException)
+            {
+                // A path that cannot be opened fails the dump; success stays false.
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
             finally
             {
                 if (outfile != null)
                 {
                     outfile.Dispose();
                 }
+                curr.Dispose();
             }
         }
 
@@ -99,6 +108,8 @@ namespace MS.ErrorReporting.MiniDump
         private ManifestModeReport details = null;
 
         private bool includeExceptionInformation = false;
+
+        private IntPtr exceptionPointers = IntPtr.Zero;
 
         private string path = null;
 

@@ -109,7 +109,8 @@ namespace MS.ErrorReporting.MiniDump
 
     /// <summary>
     /// This struct has no StructLayout attribute, so it falls back to the default sequential layout
-    /// for structs. SizeParamIndex refers to the field positions of the size members.
+    /// for structs. The path and records are native pointers, as every member of CallbackUnion
+    /// must hold no object reference.
     /// </summary>
     internal struct MiniDumpModuleCallback
     {
@@ -117,8 +118,7 @@ namespace MS.ErrorReporting.MiniDump
         /// Contains the full path name for a loaded module. This value is used
         /// only in an ModuleCallback callback operation.
         /// </summary>
-        [MarshalAs(UnmanagedType.LPWStr)]
-        public string FullPath;
+        public IntPtr FullPath;
 
         /// <summary>
         /// Contains the base address of the module. This value is used only in
@@ -154,7 +154,7 @@ namespace MS.ErrorReporting.MiniDump
         /// Contains CodeView record information. This value is used only in a
         /// ModuleCallback callback operation.
         /// </summary>
-        [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 6)] public byte[] CvRecord;
+        public IntPtr CvRecord;
 
         /// <summary>
         /// Specifies the size, in bytes, of the CodeView record. This value is
@@ -166,7 +166,7 @@ namespace MS.ErrorReporting.MiniDump
         /// Contains miscellaneous record information. This value is used only
         /// in a ModuleCallback callback operation.
         /// </summary>
-        [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 8)] public byte[] MiscRecord;
+        public IntPtr MiscRecord;
 
         /// <summary>
         /// Specifies the size, in bytes, of the miscellaneous record. This
@@ -223,11 +223,11 @@ namespace MS.ErrorReporting.MiniDump
 
     /// <summary> MINIDUMP_THREAD_CALLBACK; Context holds the x64 CONTEXT record </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
-    internal struct MiniDumpThreadCallback
+    internal unsafe struct MiniDumpThreadCallback
     {
         public UInt32 ThreadId;
         public IntPtr ThreadHandle;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1232)] public byte[] Context;
+        public fixed byte Context[1232];
         public UInt32 SizeOfContext;
         public UInt64 StackBase;
         public UInt64 StackEnd;
@@ -235,11 +235,11 @@ namespace MS.ErrorReporting.MiniDump
 
     /// <summary> MINIDUMP_THREAD_EX_CALLBACK; Context holds the x64 CONTEXT record </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
-    internal struct MiniDumpThreadExCallback
+    internal unsafe struct MiniDumpThreadExCallback
     {
         public UInt32 ThreadId;
         public IntPtr ThreadHandle;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1232)] public byte[] Context;
+        public fixed byte Context[1232];
         public UInt32 SizeOfContext;
         public UInt64 StackBase;
         public UInt64 StackEnd;
