@@ -109,7 +109,8 @@ namespace MS.ErrorReporting.Log
 
                     // pick up the report mode
                     sr.ReadLine();
-                    line = sr.ReadLine();
+                    // A log that ends here gives an entry with the mode Unknown.
+                    line = sr.ReadLine() ?? string.Empty;
                     // These checks are independent ifs, so if a line contains several mode
                     // phrases, the last match wins. A line with none leaves the mode Unknown.
                     if (line.IndexOf("Generic Mode") != -1)
