@@ -104,24 +104,25 @@ namespace MS.ErrorReporting
 			}
 			// The launch blocks until the reporting tool exits. GetWatsonPath is read again here,
 			// and the null check above applies only to the first read.
-			Process process = Process.Start(new ProcessStartInfo(Watson.GetWatsonPath(), string.Format(CultureInfo.InvariantCulture, "-d {0}", new object[]
+			using (Process process = Process.Start(new ProcessStartInfo(Watson.GetWatsonPath(), string.Format(CultureInfo.InvariantCulture, "-d {0}", new object[]
 			{
 				text2
 			})) {
 				CreateNoWindow = true
-			});
-			process.WaitForExit();
-			// Exit code 16 from the reporting tool is treated as a request to debug; a debugger is
-			// launched in this process before the exit code is mapped to a result.
-			if (process.ExitCode == 16) {
-				Watson.ProcessLaunchDebuggerRequest();
+			})) {
+				process.WaitForExit();
+				// Exit code 16 from the reporting tool is treated as a request to debug; a debugger is
+				// launched in this process before the exit code is mapped to a result.
+				if (process.ExitCode == 16) {
+					Watson.ProcessLaunchDebuggerRequest();
+				}
+				// Exit codes that are not WatsonResult members, such as 16, collapse to Unknown rather
+				// than being cast into an undefined enum value.
+				if (Enum.IsDefined(typeof(WatsonResult), process.ExitCode)) {
+					return (WatsonResult)process.ExitCode;
+				}
+				return WatsonResult.Unknown;
 			}
-			// Exit codes that are not WatsonResult members, such as 16, collapse to Unknown rather
-			// than being cast into an undefined enum value.
-			if (Enum.IsDefined(typeof(WatsonResult), process.ExitCode)) {
-				return (WatsonResult)process.ExitCode;
-			}
-			return WatsonResult.Unknown;
 		}
 		public static WatsonResult SendReport(ExceptionModeReport details)
 		{
@@ -271,13 +272,14 @@ namespace MS.ErrorReporting
 			if (!File.Exists(text)) {
 				throw new InvalidOperationException(ExceptionStrings.NoWatsonTrigger);
 			}
-			Process process = Process.Start(new ProcessStartInfo(text, string.Format(CultureInfo.InvariantCulture, "-f {0}", new object[]
+			using (Process process = Process.Start(new ProcessStartInfo(text, string.Format(CultureInfo.InvariantCulture, "-f {0}", new object[]
 			{
 				(int)queue
 			})) {
 				CreateNoWindow = true
-			});
-			process.WaitForExit();
+			})) {
+				process.WaitForExit();
+			}
 		}
 		public static void ExceptionFilter(CodeBlock codeBlock, Filter filter)
 		{

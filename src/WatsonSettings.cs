@@ -190,8 +190,10 @@ namespace MS.ErrorReporting
             // settings object rather than an error.
             if (key != null)
             {
-                // The key is not disposed here, so its handle stays open until finalization.
-                settings.LoadFromRegistry(key);
+                using (key)
+                {
+                    settings.LoadFromRegistry(key);
+                }
             }
 
             return settings;
@@ -220,16 +222,20 @@ namespace MS.ErrorReporting
             switch (location)
             {
             case SettingsLocation.CurrentUserPolicy:
-                Save(Registry.CurrentUser.CreateSubKey("Software\\Policies\\Microsoft\\PCHealth\\ErrorReporting\\DW"));
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Policies\\Microsoft\\PCHealth\\ErrorReporting\\DW"))
+                    Save(key);
                 break;
             case SettingsLocation.LocalMachinePolicy:
-                Save(Registry.LocalMachine.CreateSubKey("Software\\Policies\\Microsoft\\PCHealth\\ErrorReporting\\DW"));
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Policies\\Microsoft\\PCHealth\\ErrorReporting\\DW"))
+                    Save(key);
                 break;
             case SettingsLocation.CurrentUserRegistry:
-                Save(Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\PCHealth\\ErrorReporting\\DW"));
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\PCHealth\\ErrorReporting\\DW"))
+                    Save(key);
                 break;
             case SettingsLocation.LocalMachineRegistry:
-                Save(Registry.LocalMachine.CreateSubKey("Software\\Microsoft\\PCHealth\\ErrorReporting\\DW"));
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Microsoft\\PCHealth\\ErrorReporting\\DW"))
+                    Save(key);
                 break;
             default:
                 throw new ArgumentOutOfRangeException("location", location, ExceptionStrings.BadLocation);
