@@ -13,7 +13,6 @@ using System.Threading;
 using Microsoft.Win32;
 using MS.ErrorReporting.Native;
 using MS.ErrorReporting.MiniDump;
-using Microsoft.VisualBasic;
 namespace MS.ErrorReporting
 {
 	public static class Watson
@@ -67,57 +66,54 @@ namespace MS.ErrorReporting
 			if (watsonPath == null) {
 				throw new InvalidOperationException(ExceptionStrings.NoWatson);
 			}
-			string text = Watson.GenerateManifestFileBase();
-			string text2 = text + ".dw";
-			string text3 = text + ".dmp";
+			string manifestFileBase = Watson.GenerateManifestFileBase();
+			string manifestPath = manifestFileBase + ".dw";
+			string miniDumpPath = manifestFileBase + ".dmp";
 			// The dump is queued for deletion only when MiniDumpWriter.Write reports success, so a
 			// failed write leaves no stale entry in FilesToDelete.
-			if (details.IncludeMiniDump && MiniDumpWriter.Write(details, false, text3)) {
-				details.FilesToDelete.Add(new FileInfo(text3));
+			if (details.IncludeMiniDump && MiniDumpWriter.Write(details, false, miniDumpPath)) {
+				details.FilesToDelete.Add(new FileInfo(miniDumpPath));
 			}
 			if (details.IncludeAssertHistory) {
-				string text4 = text + ".assert.txt";
+				string assertHistoryPath = manifestFileBase + ".assert.txt";
 				// CreateNew makes each history file unique to this report and fails instead of
 				// overwriting an existing file.
-				using (FileStream fileStream = new FileStream(text4, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
+				using (FileStream fileStream = new FileStream(assertHistoryPath, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
 					using (StreamWriter streamWriter = new StreamWriter(fileStream)) {
 						streamWriter.Write(Watson.shipAssertBuffer.ToString());
 					}
 				}
-				details.FilesToDelete.Add(new FileInfo(text4));
+				details.FilesToDelete.Add(new FileInfo(assertHistoryPath));
 			}
 			if (details.IncludeTraceHistory) {
-				string text5 = text + ".trace.txt";
-				using (FileStream fileStream2 = new FileStream(text5, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
-					using (StreamWriter streamWriter2 = new StreamWriter(fileStream2)) {
-						streamWriter2.Write(Watson.shipTraceBuffer.ToString());
+				string traceHistoryPath = manifestFileBase + ".trace.txt";
+				using (FileStream fileStream = new FileStream(traceHistoryPath, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
+					using (StreamWriter streamWriter = new StreamWriter(fileStream)) {
+						streamWriter.Write(Watson.shipTraceBuffer.ToString());
 					}
 				}
-				details.FilesToDelete.Add(new FileInfo(text5));
+				details.FilesToDelete.Add(new FileInfo(traceHistoryPath));
 			}
 			// The manifest is generated only after the dump and history files are added, so any
 			// FilesToDelete entries made here exist before GenerateManifest runs. It is written as
 			// UTF-16 via Encoding.Unicode.
-			string value = details.GenerateManifest();
-			using (StreamWriter streamWriter3 = new StreamWriter(new FileStream(text2, FileMode.CreateNew, FileAccess.Write, FileShare.None), Encoding.Unicode)) {
-				streamWriter3.Write(value);
+			string manifest = details.GenerateManifest();
+			using (StreamWriter streamWriter = new StreamWriter(new FileStream(manifestPath, FileMode.CreateNew, FileAccess.Write, FileShare.None), Encoding.Unicode)) {
+				streamWriter.Write(manifest);
 			}
 			// The launch blocks until the reporting tool exits. GetWatsonPath is read again here,
 			// and the null check above applies only to the first read.
-			using (Process process = Process.Start(new ProcessStartInfo(Watson.GetWatsonPath(), string.Format(CultureInfo.InvariantCulture, "-d {0}", new object[]
-			{
-				text2
-			})) {
+			using (Process process = Process.Start(new ProcessStartInfo(Watson.GetWatsonPath(), string.Format(CultureInfo.InvariantCulture, "-d {0}", manifestPath)) {
 				CreateNoWindow = true
 			})) {
 				process.WaitForExit();
 				// Exit code 16 from the reporting tool is treated as a request to debug; a debugger is
 				// launched in this process before the exit code is mapped to a result.
-				if (process.ExitCode == 16) {
+				if (process.ExitCode == (int)WatsonResult.Debug) {
 					Watson.ProcessLaunchDebuggerRequest();
 				}
-				// Exit codes that are not WatsonResult members, such as 16, collapse to Unknown rather
-				// than being cast into an undefined enum value.
+				// Exit codes that are not WatsonResult members collapse to Unknown rather than being
+				// cast into an undefined enum value.
 				if (Enum.IsDefined(typeof(WatsonResult), process.ExitCode)) {
 					return (WatsonResult)process.ExitCode;
 				}
@@ -133,43 +129,40 @@ namespace MS.ErrorReporting
 			// cb must hold the struct's own size before CreateProcess is called.
 			startupInfo.cb = (uint)Marshal.SizeOf(startupInfo);
 			ProcessInformation processInformation = default(ProcessInformation);
-			string text = Watson.GenerateManifestFileBase();
+			string manifestFileBase = Watson.GenerateManifestFileBase();
 			if (details.IncludeAssertHistory) {
-				string text2 = text + ".assert.txt";
-				using (FileStream fileStream = new FileStream(text2, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
+				string assertHistoryPath = manifestFileBase + ".assert.txt";
+				using (FileStream fileStream = new FileStream(assertHistoryPath, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
 					using (StreamWriter streamWriter = new StreamWriter(fileStream)) {
 						streamWriter.Write(Watson.shipAssertBuffer.ToString());
 					}
 				}
-				details.FilesToDelete.Add(new FileInfo(text2));
+				details.FilesToDelete.Add(new FileInfo(assertHistoryPath));
 			}
 			if (details.IncludeTraceHistory) {
-				string text3 = text + ".trace.txt";
-				using (FileStream fileStream2 = new FileStream(text3, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
-					using (StreamWriter streamWriter2 = new StreamWriter(fileStream2)) {
-						streamWriter2.Write(Watson.shipTraceBuffer.ToString());
+				string traceHistoryPath = manifestFileBase + ".trace.txt";
+				using (FileStream fileStream = new FileStream(traceHistoryPath, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
+					using (StreamWriter streamWriter = new StreamWriter(fileStream)) {
+						streamWriter.Write(Watson.shipTraceBuffer.ToString());
 					}
 				}
-				details.FilesToDelete.Add(new FileInfo(text3));
+				details.FilesToDelete.Add(new FileInfo(traceHistoryPath));
 			}
 			using (ExceptionModeResources exceptionModeResources = details.BuildSharedMemoryBlock()) {
 				// The shared memory handle is passed on the command line and inheritHandles is
 				// true, so the child process can open the same mapping. The using block keeps the
 				// mapping alive until the child has exited and its dialog state has been read.
-				if (!NativeMethods.CreateProcess(Watson.GetWatsonPath(), string.Format(CultureInfo.InvariantCulture, " -x -s {0}", new object[]
-				{
-					exceptionModeResources.FileMapping.InteropReadyHandle
-				}), IntPtr.Zero, IntPtr.Zero, true, ProcessCreationFlags.NormalPriorityClass | ProcessCreationFlags.CreateDefaultErrorMode, IntPtr.Zero, IntPtr.Zero, ref startupInfo, out processInformation)) {
+				if (!NativeMethods.CreateProcess(Watson.GetWatsonPath(), string.Format(CultureInfo.InvariantCulture, " -x -s {0}", exceptionModeResources.FileMapping.InteropReadyHandle), IntPtr.Zero, IntPtr.Zero, true, ProcessCreationFlags.NormalPriorityClass | ProcessCreationFlags.CreateDefaultErrorMode, IntPtr.Zero, IntPtr.Zero, ref startupInfo, out processInformation)) {
 					throw new Win32Exception(Marshal.GetLastWin32Error());
 				}
 				// The process information is stored in the resources so that WatsonProcess is
 				// available to GetExitCodeProcess below and is released when the block is
 				// disposed.
 				exceptionModeResources.SetProcessInformation(processInformation);
-				Process processById = Process.GetProcessById(processInformation.dwProcessId);
-				processById.WaitForExit();
-				int num = 0;
-				if (!NativeMethods.GetExitCodeProcess(exceptionModeResources.WatsonProcess, out num)) {
+				Process watsonProcess = Process.GetProcessById(processInformation.dwProcessId);
+				watsonProcess.WaitForExit();
+				int exitCode = 0;
+				if (!NativeMethods.GetExitCodeProcess(exceptionModeResources.WatsonProcess, out exitCode)) {
 					throw new Win32Exception(Marshal.GetLastWin32Error());
 				}
 				// The dialog state is read from the shared block after the child exits, so it
@@ -177,8 +170,8 @@ namespace MS.ErrorReporting
 				if (ExceptionModeReport.GetDialogStateFromWatson(exceptionModeResources) == CrashTimeDialogStates.Debug) {
 					Watson.ProcessLaunchDebuggerRequest();
 				}
-				if (Enum.IsDefined(typeof(WatsonResult), num)) {
-					return (WatsonResult)num;
+				if (Enum.IsDefined(typeof(WatsonResult), exitCode)) {
+					return (WatsonResult)exitCode;
 				}
 				return WatsonResult.Unknown;
 			}
@@ -219,8 +212,7 @@ namespace MS.ErrorReporting
 				if (details == null) {
 					details = new ManifestModeReport();
 				}
-				bool flag = (Watson.ShipAssertBehavior & ShipAssertBehaviorFlags.QueueMiniDump) == ShipAssertBehaviorFlags.QueueMiniDump;
-				if (flag) {
+				if ((Watson.ShipAssertBehavior & ShipAssertBehaviorFlags.QueueMiniDump) == ShipAssertBehaviorFlags.QueueMiniDump) {
 					details.ReportingFlags |= ReportingFlags.ForceOfflineMode;
 				}
 				Watson.SendReport(details);
@@ -258,24 +250,17 @@ namespace MS.ErrorReporting
 		{
 			// Only these three queues can be forced. Any other value throws before the trigger
 			// tool is looked for.
-			bool flag = queue == ReportQueue.Regular || queue == ReportQueue.Signoff || queue == ReportQueue.Headless;
-			if (!flag) {
+			if (queue != ReportQueue.Regular && queue != ReportQueue.Signoff && queue != ReportQueue.Headless) {
 				throw new InvalidOperationException(ExceptionStrings.BadForceQueue);
 			}
 			// The trigger tool is expected to sit beside the reporting tool. If GetWatsonPath
 			// returns null, Path.GetDirectoryName yields null and the path collapses to
 			// "\DWTrig20.exe".
-			string text = string.Format(CultureInfo.InvariantCulture, "{0}\\DWTrig20.exe", new object[]
-			{
-				Path.GetDirectoryName(Watson.GetWatsonPath())
-			});
-			if (!File.Exists(text)) {
+			string triggerPath = string.Format(CultureInfo.InvariantCulture, "{0}\\DWTrig20.exe", Path.GetDirectoryName(Watson.GetWatsonPath()));
+			if (!File.Exists(triggerPath)) {
 				throw new InvalidOperationException(ExceptionStrings.NoWatsonTrigger);
 			}
-			using (Process process = Process.Start(new ProcessStartInfo(text, string.Format(CultureInfo.InvariantCulture, "-f {0}", new object[]
-			{
-				(int)queue
-			})) {
+			using (Process process = Process.Start(new ProcessStartInfo(triggerPath, string.Format(CultureInfo.InvariantCulture, "-f {0}", (int)queue)) {
 				CreateNoWindow = true
 			})) {
 				process.WaitForExit();
@@ -366,23 +351,23 @@ namespace MS.ErrorReporting
 					return registryKey.GetValue("DW0200") as string;
 				}
 			}
-			using (RegistryKey registryKey2 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\PCHealth\\ErrorReporting\\DW\\Installed", false)) {
-				if (registryKey2 == null) {
+			using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\PCHealth\\ErrorReporting\\DW\\Installed", false)) {
+				if (registryKey == null) {
 					return null;
 				}
-				return registryKey2.GetValue("DW0201") as string;
+				return registryKey.GetValue("DW0201") as string;
 			}
 		}
 		private static string GenerateManifestFileBase()
 		{
 			// TEMP is tried first, then TMP, then USERPROFILE. If all are empty, the path starts
 			// with a bare backslash and so resolves against the current drive's root.
-			string text = Environment.GetEnvironmentVariable("TEMP");
-			if (string.IsNullOrEmpty(text)) {
-				text = Environment.GetEnvironmentVariable("TMP");
+			string tempFolder = Environment.GetEnvironmentVariable("TEMP");
+			if (string.IsNullOrEmpty(tempFolder)) {
+				tempFolder = Environment.GetEnvironmentVariable("TMP");
 			}
-			if (string.IsNullOrEmpty(text)) {
-				text = Environment.GetEnvironmentVariable("USERPROFILE");
+			if (string.IsNullOrEmpty(tempFolder)) {
+				tempFolder = Environment.GetEnvironmentVariable("USERPROFILE");
 			}
 			// The base name combines process id, managed thread id and tick count. For example,
 			// process 4100 on thread 7 gives "<temp>\4100.7.<ticks>". Two reports from the same
@@ -391,13 +376,7 @@ namespace MS.ErrorReporting
 			long ticks = DateTime.Now.Ticks;
 			int id = Process.GetCurrentProcess().Id;
 			int managedThreadId = Thread.CurrentThread.ManagedThreadId;
-			return string.Format(CultureInfo.InvariantCulture, "{0}\\{1}.{2}.{3}", new object[]
-			{
-				text,
-				id,
-				managedThreadId,
-				ticks
-			});
+			return string.Format(CultureInfo.InvariantCulture, "{0}\\{1}.{2}.{3}", tempFolder, id, managedThreadId, ticks);
 		}
 		private static void ProcessLaunchDebuggerRequest()
 		{
