@@ -36,9 +36,9 @@ namespace MS.ErrorReporting.Log
             {
                 // The existing user-policy values are loaded first so that Save writes them back
                 // unchanged, along with the new VerboseLog.
-                WatsonSettings key = WatsonSettings.GetSettings(SettingsLocation.CurrentUserPolicy);
-                key.VerboseLog = value;
-                key.Save(SettingsLocation.CurrentUserPolicy);
+                WatsonSettings settings = WatsonSettings.GetSettings(SettingsLocation.CurrentUserPolicy);
+                settings.VerboseLog = value;
+                settings.Save(SettingsLocation.CurrentUserPolicy);
             }
         }
 
