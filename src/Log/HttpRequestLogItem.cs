@@ -4,7 +4,7 @@ using System.Diagnostics;
 namespace MS.ErrorReporting.Log
 {
     /// <summary> Represents an HTTP request submitted to a server </summary>
-    public sealed partial class HttpRequestLogItem : LogItem
+    public sealed class HttpRequestLogItem : LogItem
     {
         public HttpRequestLogItem(string requestType, string path) : base(requestType, path)
         {
