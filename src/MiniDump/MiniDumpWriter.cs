@@ -46,17 +46,27 @@ namespace MS.ErrorReporting.MiniDump
             this.path                       = path;
 
             // Exception pointers belong to a thread, so they are taken here, on the thread that
-            // calls Write and is handling the exception. Without them the dump gets IntPtr.Zero.
+            // calls Write and is handling the exception.
             if (includeExceptionInformation)
                 this.exceptionPointers = Marshal.GetExceptionPointers();
         }
 
         private void WriteDump()
         {
+            IntPtr exceptions;
+
             FileStream outfile = null;
 
             Process curr = Process.GetCurrentProcess();
 
+            if (!includeExceptionInformation)
+            {
+                exceptions = IntPtr.Zero;
+            }
+            else
+            {
+                exceptions = exceptionPointers;
+            }
             try
             {
                 // Create truncates an existing file, so no bytes of an older dump remain.
@@ -69,7 +79,7 @@ namespace MS.ErrorReporting.MiniDump
                     curr.Id,
                     outfile.SafeFileHandle,
                     MiniDumpTypes.FullMemory,
-                    exceptionPointers,
+                    exceptions,
                     IntPtr.Zero,
                     IntPtr.Zero);
             }
